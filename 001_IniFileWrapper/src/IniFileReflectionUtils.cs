@@ -1,0 +1,10 @@
+using IniFile;
+
+namespace IniFileWrapper
+{
+	/*! Internal utility routines for property checking, value converting, member hunting etc.*/
+	public abstract class IniFileReflectionUtils
+	{
+	    
+	}
+}

@@ -1,0 +1,68 @@
+using System;
+using IniFile;
+using Microsoft.VisualC;
+
+namespace IniFileWrapper
+{
+    using System;
+
+
+    /// <summary>
+    /// Thrown by wrapper members that need the native file before OpenIni has created it. The
+    /// overload taking a function name appends it to the message.
+    /// </summary>
+    public class CIniFileNotCreated : Exception
+    {
+        public CIniFileNotCreated(string InFunction)
+            :
+            base("The IniFile was not created (m_pIniFile==nullptr) yet. You need to call OpenIni() before using the wrapper class!" +
+                "\nThe exception occured in: " + InFunction)
+        {
+        }
+
+        public CIniFileNotCreated()
+            :
+            base("The IniFile was not created (m_pIniFile==nullptr) yet. You need to call OpenIni() before using the wrapper class!")
+        {
+        }
+    }
+
+	/*! indicates an ExceptionEvent which was triggered by a native code (class or library), ie if CIniFile threw a CIniFileException*/
+	public class CNativeIniFileException : Exception
+	{
+	    public CNativeIniFileException(string ManagedDesc)
+            : base(ManagedDesc) 
+        {
+           
+        }
+
+        /// <summary>
+        /// The native message is converted into the managed message at construction time. The
+        /// pointer itself is not kept by this exception.
+        /// </summary>
+        unsafe public CNativeIniFileException(IniFile.CIniFileException* NativeDesc)
+            : base(NativeDesc->ToManagedString())
+        {
+            
+        }
+
+        unsafe public CNativeIniFileException(std.exception* NativeDesc)
+            : base(NativeDesc->ToManagedString())
+        {
+
+        }
+    }
+
+	/// <summary>
+	/// Wraps reflection and parsing failures, with member name, type and the inner exception text
+	/// in the message.
+	/// </summary>
+	public class CManagedConversionException : System.Exception
+	{
+		public CManagedConversionException(string Desc)
+            : base(Desc)
+        {
+            
+        }
+	}
+}

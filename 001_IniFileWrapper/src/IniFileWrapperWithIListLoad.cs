@@ -1,0 +1,5 @@
+using IniFile;
+
+namespace IniFileWrapper
+{
+}
