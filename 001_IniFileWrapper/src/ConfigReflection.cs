@@ -143,6 +143,41 @@ namespace IniFileWrapper
       }
     }
 
+    /// <summary>
+    /// Writes the members of Obj marked with one of ConfigTypes as "(Name=Value,Name2=Value2)".
+    /// </summary>
+    internal static void ConvertObjToString(object Obj, Type[] ConfigTypes, ref string Result)
+    {
+      List<string> Records = new List<string>();
+      foreach (ConfigMemberInfoBase Member in GetConfigMembers(Obj, ConfigTypes))
+        Records.Add(Member.VariableName + "=" + Member.GetStrValue());
+      Result = "(" + string.Join(",", Records) + ")";
+    }
+
+    /// <summary>
+    /// Sets the members of Obj marked with one of ConfigTypes that "(Name=Value,Name2=Value2)"
+    /// names; names that match no member are skipped.
+    /// </summary>
+    internal static void ConvertStringToObj(string Value, Type[] ConfigTypes, object Obj)
+    {
+      if (!Value.StartsWith("(") || !Value.EndsWith(")"))
+        throw new CManagedConversionException("The string is no object of the form (Name=Value,...).\nString: " + Value);
+
+      List<ConfigMemberInfoBase> Members = GetConfigMembers(Obj, ConfigTypes);
+      foreach (string Record in Value.Substring(1, Value.Length - 2).Split(',', StringSplitOptions.RemoveEmptyEntries))
+      {
+        int EqualsPos = Record.IndexOf('=');
+        if (EqualsPos < 0)
+          throw new CManagedConversionException("The member '" + Record + "' has no value.\nString: " + Value);
+
+        foreach (ConfigMemberInfoBase Member in Members)
+        {
+          if (string.Equals(Member.VariableName, Record.Substring(0, EqualsPos).Trim(), StringComparison.OrdinalIgnoreCase))
+            Member.SetStrValue(Record.Substring(EqualsPos + 1).Trim());
+        }
+      }
+    }
+
     internal static string TypesToString(Type[] ConfigTypes)
     {
       string Result = "";

@@ -36,7 +36,7 @@ namespace IniFileWrapper
 		/// Stays null until OpenIni creates the native file. Every member that dereferences it
 		/// checks for null first and throws CIniFileNotCreated instead.
 		/// </summary>
-		unsafe private CIniFile* m_pIniFile;	// !< A pointer to the native IniFile wrapped in this class
+		unsafe private CIniFile m_pIniFile;	// !< A pointer to the native IniFile wrapped in this class
 	
 		/*! \name Constructor, Finalizer, Open
 		@{ */
@@ -93,14 +93,14 @@ namespace IniFileWrapper
 				if(m_pIniFile==null)
 					throw new CIniFileNotCreated("IniFileWrapper::CIniFileWrapper::FlushOnClose::get"); 
 				else
-					return m_pIniFile->FlushOnClose;
+					return m_pIniFile.FlushOnClose;
 			} 
 			set  // Sets the flush status
 			{ 
 				if(m_pIniFile==null)
 					throw new CIniFileNotCreated("IniFileWrapper::CIniFileWrapper::FlushOnClose::set"); 
 				else
-					m_pIniFile->FlushOnClose=value;
+					m_pIniFile.FlushOnClose=value;
 			} 
 		}
 
@@ -113,14 +113,14 @@ namespace IniFileWrapper
 				if(m_pIniFile==null)
 					throw new CIniFileNotCreated("IniFileWrapper::CIniFileWrapper::FlushAfterWriting::get"); 
 				else
-					return m_pIniFile->FlushAfterWriting;
+					return m_pIniFile.FlushAfterWriting;
 			} 
 			set  // Sets the flush-after-writing status
 			{ 
 				if(m_pIniFile==null)
 					throw new CIniFileNotCreated("IniFileWrapper::CIniFileWrapper::FlushAfterWriting::set"); 
 				else
-					m_pIniFile->FlushAfterWriting=value;
+					m_pIniFile.FlushAfterWriting=value;
 			} 
 		}
 		/*! @} */
@@ -174,7 +174,7 @@ namespace IniFileWrapper
 					string TheResultString = null;
 
 					// insert the members into the section string
-					IniFileReflectionUtils.ConvertObjToString(InObj, AttribTypes, ref TheResultString);
+					ConfigReflection.ConvertObjToString(InObj, AttribTypes, ref TheResultString);
 
 					return TheResultString;
 				}
@@ -193,7 +193,7 @@ namespace IniFileWrapper
 				// types are built member by member.
 				if(Type.GetTypeCode(ObjType)!=TypeCode.Object)
 				{
-					return IniFileReflectionUtils.ConvertStringToValue(InStr,ObjType);
+					return ConfigReflection.ConvertFromString(InStr,ObjType);
 
 				}
 				else
@@ -210,7 +210,7 @@ namespace IniFileWrapper
 
 
 					// fill the members of the object from the string
-					IniFileReflectionUtils.ConvertStringToObj(InStr, AttribTypes, TheObject);
+					ConfigReflection.ConvertStringToObj(InStr, AttribTypes, TheObject);
 
 					return TheObject;
 				}

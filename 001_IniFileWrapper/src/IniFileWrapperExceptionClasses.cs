@@ -1,6 +1,5 @@
 using System;
 using IniFile;
-using Microsoft.VisualC;
 
 namespace IniFileWrapper
 {
@@ -38,31 +37,12 @@ namespace IniFileWrapper
 
         /// <summary>
         /// The native message is converted into the managed message at construction time. The
-        /// pointer itself is not kept by this exception.
+        /// native exception itself is not kept by this exception.
         /// </summary>
-        unsafe public CNativeIniFileException(IniFile.CIniFileException* NativeDesc)
-            : base(NativeDesc->ToManagedString())
+        unsafe public CNativeIniFileException(IniFile.CIniFileException NativeDesc)
+            : base(NativeDesc.ToManagedString())
         {
             
-        }
-
-        unsafe public CNativeIniFileException(std.exception* NativeDesc)
-            : base(NativeDesc->ToManagedString())
-        {
-
         }
     }
-
-	/// <summary>
-	/// Wraps reflection and parsing failures, with member name, type and the inner exception text
-	/// in the message.
-	/// </summary>
-	public class CManagedConversionException : System.Exception
-	{
-		public CManagedConversionException(string Desc)
-            : base(Desc)
-        {
-            
-        }
-	}
 }

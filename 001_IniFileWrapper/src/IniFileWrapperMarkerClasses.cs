@@ -90,7 +90,7 @@ namespace IniFileWrapper
                 try
                 {
                     // Parsing uses the declared member type, not the type of any current value.
-                    ResultObject = IniFileReflectionUtils.ConvertStringToValue(StrValue, GetTypeOfVariable());
+                    ResultObject = ConfigReflection.ConvertFromString(StrValue, GetTypeOfVariable());
 
                 }
                 catch (Exception e)
