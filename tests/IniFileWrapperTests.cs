@@ -62,6 +62,7 @@ public class IniFileWrapperTests : IDisposable
 			Assert.Equal(EMOpResult.M_RR_SUCCESS, Wrapper.ReadRecord("Global", ref Global));
 			Assert.Equal(1, Global);
 		}
+		Assert.StartsWith("; comment", File.ReadAllText(Filename));
 
 		using(CIniFileWrapper Wrapper = new CIniFileWrapper())
 		{
