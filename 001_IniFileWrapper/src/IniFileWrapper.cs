@@ -36,7 +36,7 @@ namespace IniFileWrapper
 		/// Stays null until OpenIni creates the native file. Every member that dereferences it
 		/// checks for null first and throws CIniFileNotCreated instead.
 		/// </summary>
-		unsafe private CIniFile m_pIniFile;	// !< A pointer to the native IniFile wrapped in this class
+		unsafe private CIniFile m_pIniFile;	// !< The IniFile parser wrapped in this class
 	
 		/*! \name Constructor, Finalizer, Open
 		@{ */

@@ -37,42 +37,44 @@ namespace uzLib
 		}
 
 		/// <summary>
-		/// Compresses Count bytes of Source from Offset into one zlib stream. zlib's uLong is C's
-		/// unsigned long, as wide as a pointer on Linux.
+		/// Calls zlib's compress or uncompress on Count bytes of Source from Offset, with room for
+		/// TargetSize bytes, and returns the bytes written. zlib's uLong is C's unsigned long, as
+		/// wide as a pointer on Linux.
 		/// </summary>
-		protected unsafe byte[] ZlibCompress(byte[] Source, int Offset, int Count)
+		private unsafe byte[] CallZlib(bool bCompress, byte[] Source, int Offset, int Count, int TargetSize)
 		{
 			LoadZlib();
-			// zlib's compressBound, with room to spare
-			nuint TargetSize = (nuint)(Count + (Count >> 10) + 64);
+			IntPtr Function = bCompress ? m_CompressFunc : m_DecompressFunc;
+			nuint Size = (nuint)TargetSize;
 			byte[] Target = new byte[TargetSize];
 			int Result;
 			fixed(byte* pTarget = Target, pSource = Source)
-				Result = ((delegate* unmanaged<byte*, nuint*, byte*, nuint, int>)m_CompressFunc)(pTarget, &TargetSize, pSource + Offset, (nuint)Count);
+				Result = ((delegate* unmanaged<byte*, nuint*, byte*, nuint, int>)Function)(pTarget, &Size, pSource + Offset, (nuint)Count);
 
 			if(Result != Z_OK)
 				throw new CompressionException(Result);
-			Array.Resize(ref Target, (int)TargetSize);
+			Array.Resize(ref Target, (int)Size);
 			return Target;
+		}
+
+		/// <summary>
+		/// Compresses Count bytes of Source from Offset into one zlib stream.
+		/// </summary>
+		protected byte[] ZlibCompress(byte[] Source, int Offset, int Count)
+		{
+			// zlib's compressBound, with room to spare
+			return CallZlib(true, Source, Offset, Count, Count + (Count >> 10) + 64);
 		}
 
 		/// <summary>
 		/// Inflates Count bytes of Source from Offset, a zlib stream that must give UncompressedSize
 		/// bytes.
 		/// </summary>
-		protected unsafe byte[] ZlibDecompress(byte[] Source, int Offset, int Count, int UncompressedSize)
+		protected byte[] ZlibDecompress(byte[] Source, int Offset, int Count, int UncompressedSize)
 		{
-			LoadZlib();
-			nuint TargetSize = (nuint)UncompressedSize;
-			byte[] Target = new byte[UncompressedSize];
-			int Result;
-			fixed(byte* pTarget = Target, pSource = Source)
-				Result = ((delegate* unmanaged<byte*, nuint*, byte*, nuint, int>)m_DecompressFunc)(pTarget, &TargetSize, pSource + Offset, (nuint)Count);
-
-			if(Result != Z_OK)
-				throw new CompressionException(Result);
-			if(TargetSize != (nuint)UncompressedSize)
-				throw new CompressionException("The data inflates to " + TargetSize + " bytes instead of " + UncompressedSize + ".");
+			byte[] Target = CallZlib(false, Source, Offset, Count, UncompressedSize);
+			if(Target.Length != UncompressedSize)
+				throw new CompressionException("The data inflates to " + Target.Length + " bytes instead of " + UncompressedSize + ".");
 			return Target;
 		}
 
