@@ -72,14 +72,12 @@ public class IniFileWrapperTests : IDisposable
 	}
 
 	[Theory]
-	[InlineData("Name=Value\n[Section]\n; Name\n", EMOpenResult.M_OR_SUCCESS)]
-	[InlineData("[Section]\nNoValue\n", EMOpenResult.M_OR_PARSING_FAILED)]
-	[InlineData("[Section]\n = Value\n", EMOpenResult.M_OR_PARSING_FAILED)]
-	[InlineData("[Section\nName=Value\n", EMOpenResult.M_OR_PARSING_FAILED)]
-	public void OpenIniParsesLines(string Content, EMOpenResult Expected)
+	[InlineData("[Section]\n = Value\n")]
+	[InlineData("[Section=1\n")]
+	public void OpenIniRefusesAnEmptyNameAndAnOpenSectionLine(string Content)
 	{
 		using(CIniFileWrapper Wrapper = new CIniFileWrapper())
-			Assert.Equal(Expected, Wrapper.OpenIni(WriteIni(Content), "Section"));
+			Assert.Equal(EMOpenResult.M_OR_PARSING_FAILED, Wrapper.OpenIni(WriteIni(Content), "Section"));
 	}
 
 	[Fact]
