@@ -131,12 +131,13 @@ public class UzLibTests : IDisposable
 	[Theory]
 	[InlineData("uz2")]
 	[InlineData("uz3")]
-	public void CompressionRefusesAFileThatIsNoPackage(string Format)
+	public void CompressionRefusesAFileThatIsNoPackageOrMissing(string Format)
 	{
 		string Source = WriteFile("Text.txt", Encoding.ASCII.GetBytes("not a package"));
 
 		Assert.Throws<CompressionException>(() => CreateLib(Format).CompressFile(Source, FilePath("Text.uz")));
 		Assert.False(File.Exists(FilePath("Text.uz")));
+		Assert.ThrowsAny<IOException>(() => CreateLib(Format).CompressFile(FilePath("Missing.u"), FilePath("Missing.uz")));
 	}
 
 	/// <summary>
@@ -167,7 +168,6 @@ public class UzLibTests : IDisposable
 
 		Assert.Throws<CompressionException>(() => Lib.DecompressFile(FilePath("Damaged.uz"), FilePath("Damaged.u")));
 		Assert.False(File.Exists(FilePath("Damaged.u")));
-		Assert.ThrowsAny<IOException>(() => Lib.DecompressFile(FilePath("Missing.uz"), FilePath("Missing.u")));
 	}
 
 	[Theory]
