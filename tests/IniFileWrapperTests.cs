@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Threading;
 using IniFileWrapper;
 using Xunit;
 
@@ -149,6 +150,21 @@ public class IniFileWrapperTests : IDisposable
 				Wrapper.ReadRecord("Enabled", ref Enabled);
 				Assert.Equal((EColor.Green, EColor.Blue, 1.5, 2.25m, true), (Color, ColorNumber, Ratio, Amount, Enabled));
 			}
+			Assert.Equal("de-DE", CultureInfo.CurrentCulture.Name);
+
+			// A second thread in another culture keeps its own culture too.
+			string OtherThreadCulture = null;
+			Thread OtherThread = new Thread(() =>
+			{
+				CultureInfo.CurrentCulture = new CultureInfo("fr-FR");
+				double Ratio = 0;
+				using(CIniFileWrapper Wrapper = Open(Filename, "Values"))
+					Wrapper.ReadRecord("Ratio", ref Ratio);
+				OtherThreadCulture = CultureInfo.CurrentCulture.Name;
+			});
+			OtherThread.Start();
+			OtherThread.Join();
+			Assert.Equal("fr-FR", OtherThreadCulture);
 		}
 		finally
 		{

@@ -15,11 +15,10 @@ namespace IniFileWrapper
     class DecimalPointEnforcer : IDisposable
     {
         /// <summary>
-        /// Static, so shared by all instances. It is captured from the culture of the first thread
-        /// that enforces and is reused afterwards.
+        /// Captured from the culture of the thread that creates this instance, and restored to it on Dispose.
         /// </summary>
-        static private CultureInfo m_OrigCultureInfo;
-        static private CultureInfo m_PointCultureInfo;
+        private CultureInfo m_OrigCultureInfo;
+        private CultureInfo m_PointCultureInfo;
 
         public DecimalPointEnforcer()
         {
