@@ -105,8 +105,7 @@ namespace uzLib
 			// Copying the delegate to a local before the null check means a concurrent unsubscribe
 			// cannot null the field between the check and the call. Handlers share bCancel by
 			// reference, so any subscriber can set it and later ones see the value.
-			uzUpdateEventHandler e = null;
-			e = m_CompressionUpdateEvent;
+			uzUpdateEventHandler e = m_CompressionUpdateEvent;
 
 			if(e != null)
 				e(ReadBytes, TotalByteCount, Message, ref bCancel);
@@ -129,8 +128,7 @@ namespace uzLib
 
 		protected void raise_DecompressionUpdateEvent(uint ReadBytes, uint TotalByteCount, string Message, ref bool bCancel)
 		{
-			uzUpdateEventHandler e = null;
-			e = m_DecompressionUpdateEvent;
+			uzUpdateEventHandler e = m_DecompressionUpdateEvent;
 
 			if(e != null)
 				e(ReadBytes, TotalByteCount, Message, ref bCancel);
@@ -192,8 +190,7 @@ namespace uzLib
 	{
 		public override bool CompressFile(string SourceFilename, string TargetFilename)
 		{
-			bool result = CompressFile(SourceFilename, TargetFilename, EMUz1Signature.UMSIG_UT99);
-			return result;
+			return CompressFile(SourceFilename, TargetFilename, EMUz1Signature.UMSIG_UT99);
 		}
 	}
 
@@ -202,8 +199,7 @@ namespace uzLib
 	{
 		public override bool CompressFile(string SourceFilename, string TargetFilename)
 		{
-			bool result = CompressFile(SourceFilename, TargetFilename, EMUz1Signature.UMSIG_5678);
-			return result;
+			return CompressFile(SourceFilename, TargetFilename, EMUz1Signature.UMSIG_5678);
 		}
 	}
 
