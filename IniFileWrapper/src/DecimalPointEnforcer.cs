@@ -4,11 +4,6 @@ using System.Threading;
 
 namespace IniFileWrapper
 {
-    using System;
-    using System.Globalization;
-    using System.Threading;
-
-
     /// <summary>
     /// Forces the decimal point to be '.' during the lifetime of this object and restores it upon its disposal
     /// </summary>
@@ -58,8 +53,7 @@ namespace IniFileWrapper
                 Thread.CurrentThread.CurrentCulture = m_OrigCultureInfo;
         }
 
-        protected virtual void Dispose([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
-			bool disposing)
+        protected virtual void Dispose(bool disposing)
         {
             if (disposing)
             {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Reflection;
 using IniFile;
 using System.Collections;
-using System.Runtime.InteropServices;
 
 namespace IniFileWrapper
 {
@@ -36,12 +35,12 @@ namespace IniFileWrapper
 		/// Stays null until OpenIni creates the native file. Every member that dereferences it
 		/// checks for null first and throws CIniFileNotCreated instead.
 		/// </summary>
-		unsafe private CIniFile m_pIniFile;	// !< The IniFile parser wrapped in this class
+		private CIniFile m_pIniFile;	// !< The IniFile parser wrapped in this class
 	
 		/*! \name Constructor, Finalizer, Open
 		@{ */
 		/*! Constructor */
-		unsafe public CIniFileWrapper()
+		public CIniFileWrapper()
 		{
 			// With no native file yet, FlushOnClose and FlushAfterWriting throw until OpenIni has
 			// been called.
@@ -84,7 +83,7 @@ namespace IniFileWrapper
 		/*! \name General Config Functions
 		@{ */
 		//! Set whether the Ini File should be written to file when this object is destructed, e.g. written to hard disk. Useful when multiple changes are written.
-		unsafe public bool FlushOnClose
+		public bool FlushOnClose
 		{ 
 			get  // Returns the current status
 			{ 
@@ -105,7 +104,7 @@ namespace IniFileWrapper
 		}
 
 		//! Set whether the Ini File should be written to file after each record writing
-		unsafe public bool FlushAfterWriting
+		public bool FlushAfterWriting
 		{ 
 			get  // Returns the current flush-after-writing status
 			{ 
@@ -223,8 +222,7 @@ namespace IniFileWrapper
 		{
 			try
 			{
-				object TheObject = Activator.CreateInstance(ObjType);
-				return TheObject;
+				return Activator.CreateInstance(ObjType);
 			}
 			catch(Exception CaughtException) 
 			{
@@ -328,7 +326,7 @@ namespace IniFileWrapper
 		// or indirectly by a user's code.
 		// If disposing equals false, the method has been called by the
 		// runtime from inside the finalizer.
-		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+		protected virtual void Dispose(bool disposing)
 		{
 			if(disposing)
 			{

@@ -2,8 +2,6 @@ using System;
 
 namespace IniFileWrapper
 {
-    using System;
-
     /*! Base class for IniInOutAttribute, IniInAttribute, and IniOutAttribute. Holds the ini file variable name.*/
     [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property, AllowMultiple = false)]
     public abstract class IniConfigBaseAttribute : Attribute

@@ -3,9 +3,6 @@ using IniFile;
 
 namespace IniFileWrapper
 {
-    using System;
-
-
     /// <summary>
     /// Thrown by wrapper members that need the native file before OpenIni has created it. The
     /// overload taking a function name appends it to the message.
@@ -39,7 +36,7 @@ namespace IniFileWrapper
         /// The native message is converted into the managed message at construction time. The
         /// native exception itself is not kept by this exception.
         /// </summary>
-        unsafe public CNativeIniFileException(IniFile.CIniFileException NativeDesc)
+        public CNativeIniFileException(IniFile.CIniFileException NativeDesc)
             : base(NativeDesc.ToManagedString())
         {
             

@@ -2,9 +2,6 @@ using System;
 
 namespace IniFileWrapper
 {
-    using System;
-
-
     /*! COnfigMemberInfo classes: These classes are little 'wrappers' around FieldInfo/PropertyInfo, for easy conversion from and to string types 
      * and getting/setting the variable name to be used internmally in the class (rather than the externally to the user, possibly different 
      * variable names given as a parameter to the custom attributes)  */
@@ -57,10 +54,8 @@ namespace IniFileWrapper
         {         
             // Uses the current thread culture in ToString(). Numbers get '.' only while the caller
             // holds a DecimalPointEnforcer.
-            object TheObject = null;
-
             // now retrieve the variable and convert it to a string
-            TheObject = GetObjValue();                     
+            object TheObject = GetObjValue();
             
             // return the object or null
             if(TheObject!=null)
@@ -84,18 +79,14 @@ namespace IniFileWrapper
             else
             {
                 // else, try to parse the result string and to create an object of the appropriate type
-                ResultObject = null;
-                Exception CaughtException = null;
-
                 try
                 {
                     // Parsing uses the declared member type, not the type of any current value.
                     ResultObject = ConfigReflection.ConvertFromString(StrValue, GetTypeOfVariable());
 
                 }
-                catch (Exception e)
+                catch (Exception CaughtException)
                 {
-                    CaughtException = e;
                     // On parse failure SetObjValue is never reached, so the member keeps its
                     // previous value.
                     throw new CManagedConversionException("An exception was thrown while a string was converted to a value.\n" + 
@@ -183,18 +174,14 @@ namespace IniFileWrapper
             
             // this try block catches exceptions while the value is retrieved and rethrows a slightly different exception containing internal information
 
-            Exception CaughtException=null;
-
             try
             {
                 // Reflection failures, such as a source object of the wrong type, are rewrapped
                 // below with field name and type.
                 return TheFieldInfo.GetValue(TheSrcObject);               
             }
-            catch (Exception e)
+            catch (Exception CaughtException)
             {
-                CaughtException = e;
-
                 throw new CManagedConversionException("An exception was thrown while the value of a field was retrieved.\n" +
                                         "FieldName: " + TheFieldInfo.Name + "\n" +
                                         "FieldType: " + TheFieldInfo.FieldType.ToString() + "\n" +
@@ -205,8 +192,6 @@ namespace IniFileWrapper
 
         override public void SetObjValue(object Value)
         {
-            Exception CaughtException = null;
-
             // this try block catches all exceptions that may occur during the serialization process and throws a friendlier exceplion containing information which object should not have been serialized.
             try
             {
@@ -214,10 +199,8 @@ namespace IniFileWrapper
                 // is rewrapped.
                 TheFieldInfo.SetValue(TheSrcObject, Value);
             }
-            catch (Exception e)
+            catch (Exception CaughtException)
             {
-                CaughtException = e;
-
                 throw new CManagedConversionException("An exception was thrown while the value of a field was set.\n" +
                                         "FieldName: " + TheFieldInfo.Name + "\n" +
                                         "FieldType: " + TheFieldInfo.FieldType.ToString() + "\n" +
@@ -258,17 +241,14 @@ namespace IniFileWrapper
         override public object GetObjValue()
         {
             // This works different than with a FieldInfo object: Properties must be passed an additional empty parameter list
-            Exception CaughtException = null;
 
             try
             {
                 // The null index argument means only non-indexed properties work here.
                 return ThePropertyInfo.GetValue(TheSrcObject, null);
             }
-            catch (Exception e)
+            catch (Exception CaughtException)
             {
-                CaughtException = e;
-
                 throw new CManagedConversionException("An exception was thrown while the value of a property was retrieved.\n" +
                                         "PropertyName: " + ThePropertyInfo.Name + "\n" +
                                         "PropertyType: " + ThePropertyInfo.PropertyType.ToString() + "\n" +
@@ -280,7 +260,6 @@ namespace IniFileWrapper
         {
 
             // this try block catches all exceptions that may occur during the serialization process and throws a friendlier exceplion containing information which object should not have been serialized.
-            Exception CaughtException = null;
 
             try
             {
@@ -288,10 +267,8 @@ namespace IniFileWrapper
                 // below.
                 ThePropertyInfo.SetValue(TheSrcObject, Value, null);
             }
-            catch (Exception e)
+            catch (Exception CaughtException)
             {
-                CaughtException = e;
-
                 throw new CManagedConversionException("An exception was thrown while the value of a property was set.\n" +
                                         "PropertyName: " + ThePropertyInfo.Name + "\n" +
                                         "PropertyType: " + ThePropertyInfo.PropertyType.ToString() + "\n" +
